@@ -188,8 +188,8 @@ namespace TwoHandedLadders.Patches
                 return;
 
             // Once the game has attached the player to the ladder, its own climbing logic applies
-            // and this code stays out of the way.
-            if (__instance.isClimbingLadder)
+            // and this code stays out of the way, as it does for a player without a two-handed item.
+            if (__instance.isClimbingLadder || !__instance.twoHanded)
                 return;
 
             // Find nearest ladder manually registered
@@ -226,9 +226,10 @@ namespace TwoHandedLadders.Patches
                     // Detach from ladder backwards/away and shoot upward
                     Vector3 kickVelocity = (-__instance.transform.forward * 4.0f) + (Vector3.up * 3.0f);
                     __instance.thisController.Move(kickVelocity * Time.deltaTime);
-                    // A negative fallValue is set, and the early return skips the fall freezing
-                    // further down.
+                    // A negative fallValue is set and the player is marked as falling from a jump,
+                    // so the fall freezing further down lets go until climbing input clears the mark.
                     __instance.fallValue = -2.5f;
+                    __instance.isFallingFromJump = true;
                     return;
                 }
 
@@ -283,8 +284,9 @@ namespace TwoHandedLadders.Patches
                 }
                 else
                 {
-                    // Player is standing on the ladder with no input: freeze gravity fall perfectly in mid-air
-                    if (playerPos.y > segMaxY + 0.30f && playerPos.y < segMinY + 0.50f)
+                    // Player is standing on the ladder with no input: freeze gravity fall perfectly in mid-air,
+                    // unless the player jumped or is falling
+                    if (playerPos.y > segMaxY + 0.30f && playerPos.y < segMinY + 0.50f && !__instance.isFallingFromJump && !__instance.isFallingNoJump)
                     {
                         __instance.fallValue = 0f;
                         __instance.fallValueUncapped = 0f;

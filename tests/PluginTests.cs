@@ -209,6 +209,9 @@ public class PluginTests : IDisposable
         player.playerActions!.Movement.Jump.triggered = true;
         Near(new Vector3(0.5f, 1.3f, -0.4f), Frame(player, 1));
         Assert.Equal(-2.5f, player.fallValue);
+        player.playerActions.Movement.Jump.triggered = false;
+        Frame(player, 0);
+        Assert.Equal(-2.5f, player.fallValue);
 
         player.playerActions = null;
         Keyboard.current = new Keyboard();
@@ -230,13 +233,18 @@ public class PluginTests : IDisposable
         player.fallValue = -3;
         Frame(player, 0);
         Assert.Equal(-3, player.fallValue);
+
+        player.transform.position = new Vector3(0.5f, 1, 0);
+        player.isFallingNoJump = true;
+        Frame(player, 0);
+        Assert.Equal(-3, player.fallValue);
     }
 
     [Fact]
     public void UpdateLeavesOtherPlayersAlone()
     {
         Ladder();
-        var players = new PlayerControllerB[6];
+        var players = new PlayerControllerB[7];
         for (var i = 0; i < players.Length; i++)
             players[i] = Player(1);
         players[1].isPlayerDead = true;
@@ -244,6 +252,7 @@ public class PluginTests : IDisposable
         players[3].inTerminalMenu = true;
         players[4].isClimbingLadder = true;
         players[5].transform.position = new Vector3(3, 1, 0);
+        players[6].twoHanded = false;
         GameNetworkManager.Instance = new GameNetworkManager();
         foreach (var player in players)
         {
