@@ -205,10 +205,8 @@ namespace TwoHandedLadders.Patches
                 Vector3 bottom = ladder.bottomOfLadderPosition != null ? ladder.bottomOfLadderPosition.position : ladder.transform.position;
                 Vector3 top = ladder.topOfLadderPosition != null ? ladder.topOfLadderPosition.position : bottom + Vector3.up * 4.0f;
 
-                // Despite the names, segMinY holds the higher end of the ladder and segMaxY the
-                // lower end. The thresholds below rely on that.
-                float segMinY = Mathf.Max(bottom.y, top.y); // highest point reachable without exit jump
-                float segMaxY = Mathf.Min(bottom.y, top.y); // lowest point before auto-exit
+                float ladderTopY = Mathf.Max(bottom.y, top.y); // highest point reachable without exit jump
+                float ladderBottomY = Mathf.Min(bottom.y, top.y); // lowest point before auto-exit
 
                 Vector2 move = __instance.moveInputVector;
 
@@ -258,7 +256,7 @@ namespace TwoHandedLadders.Patches
                     }
 
                     // Climbing up past the top exit threshold shoots player over the ladder spine
-                    if (direction > 0.0f && playerPos.y >= segMinY - 0.35f)
+                    if (direction > 0.0f && playerPos.y >= ladderTopY - 0.35f)
                     {
                         Vector3 launchVelocity = (__instance.transform.forward + (Vector3.up * 0.35f)) * 3.5f;
                         __instance.thisController.Move(launchVelocity * Time.deltaTime);
@@ -266,7 +264,7 @@ namespace TwoHandedLadders.Patches
                     }
 
                     // Climbing down past the bottom exit threshold
-                    if (direction < 0.0f && playerPos.y <= segMaxY + 0.15f)
+                    if (direction < 0.0f && playerPos.y <= ladderBottomY + 0.15f)
                     {
                         return;
                     }
@@ -286,7 +284,7 @@ namespace TwoHandedLadders.Patches
                 {
                     // Player is standing on the ladder with no input: freeze gravity fall perfectly in mid-air,
                     // unless the player jumped or is falling
-                    if (playerPos.y > segMaxY + 0.30f && playerPos.y < segMinY + 0.50f && !__instance.isFallingFromJump && !__instance.isFallingNoJump)
+                    if (playerPos.y > ladderBottomY + 0.30f && playerPos.y < ladderTopY + 0.50f && !__instance.isFallingFromJump && !__instance.isFallingNoJump)
                     {
                         __instance.fallValue = 0f;
                         __instance.fallValueUncapped = 0f;
